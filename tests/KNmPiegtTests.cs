@@ -236,7 +236,7 @@ public class KNmPiegtTests : IDisposable
     [Fact]
     public void TrasReiniciarElServidorLasDemasLlamadasInformanSesionVencida()
     {
-        object datos;
+        object datos = "";
         Action<KNmPiegt>[] llamadas =
         {
             k => k.Generic(new object[0], out datos),
