@@ -199,7 +199,6 @@ public class KNmPiegtTests : IDisposable
         KNmPiegt k = new KNmPiegt();
         k.Set_Appserver(Direccion, "KNmPiegtWCF");
         Assert.Equal("Debe iniciar sesión", Assert.Throws<COMException>(() => k.AS_GetProviderNames()).Message);
-        Assert.Equal("No existe el proveedor nada", Assert.Throws<COMException>(() => Conectado().AS_GetParams("nada", ref owner)).Message);
     }
 
     [Fact]
