@@ -54,10 +54,9 @@ namespace KNmPiegtBD
             // A new channel must exist before the login is repeated. The session is required by
             // the contract, so the server state from the old channel is gone.
             Set_Appserver(g_valueA ,g_valueB);
-            // The login result is checked against 1 only. ProgramLogin returns 0 on a
-            // communication error or timeout, so that case does not throw here, and the retry that
-            // follows then runs on the new channel.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror)== 1)
+            // ProgramLogin returns 1 when the server refuses the login, and 0 with p_data_out set
+            // to 0 when the login hits a communication error or timeout; neither may be retried.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror)== 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
@@ -67,8 +66,9 @@ namespace KNmPiegtBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel reference without closing the old one, so only the newest
-            // channel is closed by Dispose.
+            // The channel being replaced is aborted, as after a dropped session it can't be closed.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IKNmPiegtWCF>(valueA, valueB).Channel;
         }
 
