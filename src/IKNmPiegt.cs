@@ -10,7 +10,7 @@ namespace KNmPiegtBD
         /// <summary>
         /// Must be called before any other member. It creates the channel those members use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string baseAddress, string serviceName);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 

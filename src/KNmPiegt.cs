@@ -34,8 +34,8 @@ namespace KNmPiegtBD
         /// The two values passed to Set_Appserver, kept so InicializaServer can build a new channel
         /// with the same arguments.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_baseAddress;
+        private string g_serviceName;
         /// <summary>
         /// Text sent to COM in place of the exception message when a timeout ends the session.
         /// </summary>
@@ -53,7 +53,7 @@ namespace KNmPiegtBD
         {
             // A new channel must exist before the login is repeated. The session is required by
             // the contract, so the server state from the old channel is gone.
-            Set_Appserver(g_valueA ,g_valueB);
+            Set_Appserver(g_baseAddress ,g_serviceName);
             // ProgramLogin returns 1 when the server refuses the login, and 0 with p_data_out set
             // to 0 when the login hits a communication error or timeout; neither may be retried.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror)== 1 || g_data_out is int)
@@ -62,14 +62,14 @@ namespace KNmPiegtBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string baseAddress, string serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_baseAddress = baseAddress;
+            g_serviceName = serviceName;
             // The channel being replaced is aborted, as after a dropped session it can't be closed.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<IKNmPiegtWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKNmPiegtWCF>(baseAddress, serviceName).Channel;
         }
 
         /// <summary>
