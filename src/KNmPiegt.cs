@@ -502,8 +502,7 @@ namespace KNmPiegtBD
             try
             {
                 object[] arrData = (object[])pDataIN;
-                int ret = com.GenerarRMT(arrData);
-                return ret;
+                return com.GenerarRMT(arrData);
             }
             catch (FaultException ex)
             {
